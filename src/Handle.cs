@@ -198,9 +198,9 @@ namespace CCCWrap
             if (response.Data[34] != 0xEE || response.Data[35] != 0xEE)
                 throw new InvalidDataException("Illigal Footer");
 
-            // Byte 23 of the settings reply selects the model, and this replaces the one from the
+            // Byte 26 of the settings reply selects the model, and this replaces the one from the
             // handshake.
-            Model = CCModel.GetInstance(response.Data[23]);
+            Model = CCModel.GetInstance(response.Data[26]);
             var setting = Model.Setting();
             setting.Decode(r);
             return setting;
@@ -265,7 +265,7 @@ namespace CCCWrap
                 command.Data[34] = 0xFF;   // all
                 command.Data[33] = 0xFF;   // all
             } else {
-                command.PutInt16(33, file);
+                command.SetShort(33, file);
             }
 
             Write(command.Data);
