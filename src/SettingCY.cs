@@ -112,7 +112,7 @@ namespace CCCWrap {
             p.Data[26] = ch;
             p.Data[27] = (byte)DateFormat;
             p.Data[28] = (byte)ModelType;
-            p.SetCheckSum();
+            p.CalcCheckSum();
 
             return p;
         }
@@ -122,7 +122,7 @@ namespace CCCWrap {
             s.Indent = true;
             using (XmlWriter xr = XmlWriter.Create(ReportFile.REPORT_FILE, s)) {
                 xr.WriteStartDocument();
-                xr.WriteStartElement("report", "http://www.wrapper-vendor.example/schema/wrapper/report/getstate/1");
+                xr.WriteStartElement("report", xmlns.report.GET_STATE);
                 xr.WriteElementString("session", Command.Session);
                 xr.WriteStartElement("status");
                 xr.WriteElementString("product", Model.Name());
