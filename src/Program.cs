@@ -1,0 +1,10 @@
+namespace CCCWrap
+{
+    class Program
+    {
+        static void Main()
+        {
+            Logic.Do();
+        }
+    }
+}
