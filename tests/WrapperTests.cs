@@ -61,9 +61,14 @@ namespace CCCWrap.Tests
             return XElement.Load(".\\ccRep.$$$");
         }
 
+        static XElement Element(XElement x, string name)
+        {
+            return x.Descendants().First(e => e.Name.LocalName == name);
+        }
+
         static string Value(XElement x, string name)
         {
-            return x.Descendants().First(e => e.Name.LocalName == name).Value;
+            return Element(x, name).Value;
         }
 
         static void AssertFailure(string error, XElement progress)
@@ -123,12 +128,12 @@ namespace CCCWrap.Tests
             var report = Report();
             Assert.Equal(xmlns.report.GET_STATE, report.Name.NamespaceName);
             Assert.Equal("MSC-CY300", Value(report, "product"));
-            var unit = report.Descendants().First(e => e.Name.LocalName == "unit");
+            var unit = Element(report, "unit");
             Assert.Equal("kilometer", (string)unit.Attribute("length"));
             Assert.Equal("Celsius", (string)unit.Attribute("temperature"));
             Assert.Equal("2026-12-13T11:47:30Z", Value(report, "time"));
             Assert.Equal("7:30", Value(report, "alarm"));
-            Assert.Equal("on", (string)report.Descendants().First(e => e.Name.LocalName == "alarm").Attribute("setting"));
+            Assert.Equal("on", (string)Element(report, "alarm").Attribute("setting"));
             var sensors = report.Descendants().Where(e => e.Name.LocalName == "sensor").ToList();
             Assert.Equal(new[] { "2096", "2050" }, sensors.Select(s => Value(s, "wheel")));
             Assert.Equal(new[] { false, true }, sensors.Select(s => s.Elements().Any(e => e.Name.LocalName == "selected")));
@@ -136,7 +141,7 @@ namespace CCCWrap.Tests
             Assert.Equal("345:05", Value(report, "totaltime"));
             Assert.Equal("120", Value(report, "home"));
             Assert.Equal("3", Value(report, "sampletime"));
-            Assert.Equal(new[] { "button" }, report.Descendants().First(e => e.Name.LocalName == "sound").Elements().Select(e => e.Name.LocalName));
+            Assert.Equal(new[] { "button" }, Element(report, "sound").Elements().Select(e => e.Name.LocalName));
         }
 
         [Fact]
@@ -145,7 +150,7 @@ namespace CCCWrap.Tests
             AssertSuccess(Run(xmlns.command.SET_CONFIG, SETTINGS));
 
             AssertSuccess(Run(xmlns.command.GET_STATE, ""));
-            var settings = Report().Descendants().First(e => e.Name.LocalName == "settings");
+            var settings = Element(Report(), "settings");
             var expected = XElement.Parse("<command xmlns=\"" + xmlns.report.GET_STATE + "\">" + SETTINGS + "</command>").Elements().Last();
             Assert.Equal(expected.ToString(SaveOptions.DisableFormatting), settings.ToString(SaveOptions.DisableFormatting));
         }
@@ -173,7 +178,7 @@ namespace CCCWrap.Tests
             var report = Report();
             Assert.Equal(xmlns.report.GET_DATA, report.Name.NamespaceName);
             Assert.Equal("MSC-CY300", Value(report, "product"));
-            Assert.Equal("kilometer", (string)report.Elements().First(e => e.Name.LocalName == "unit").Attribute("length"));
+            Assert.Equal("kilometer", (string)Element(report, "unit").Attribute("length"));
             var file = Assert.Single(report.Elements(), e => e.Name.LocalName == "file");
             Assert.Equal("2", (string)file.Attribute("no"));
             var samples = file.Elements().Select(s => string.Join(" ", s.Attributes())).ToList();
