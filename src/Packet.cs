@@ -106,13 +106,13 @@ namespace CCCWrap
 		public void SetNibbleNumber( int start, int size, int data )
 		{
 			//size should be multiple of nibble = 4 bits
-			for( int i = start+size-1; i > start; i-- ) {
+			for( int i = start+size-1; i >= start; i-- ) {
 				byte val = (byte)(data & 0x0F);
 				data >>= 4;//shift 4bit for nibble expression
-				if( (i % 2) != 0 )
+				if( (i % 2) == 0 )
 					val <<= 4;
 				// The nibble is ORed into the byte, so the target bytes must be zero beforehand.
-				// An odd nibble index goes into the high half.
+				// An even nibble index goes into the high half, as Nibble reads it.
 				Data[i/2] |= val;
 			}
 		}

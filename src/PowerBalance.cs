@@ -18,7 +18,7 @@ namespace CCCWrap
 			}
 			
 			Valid = true;
-			Side = ( ((value&0x80) == 0)? "unknown" : "right" );
+			Side = ( ((value&0x80) == 0)? "left" : "right" );
 			Ratio = (value & 0x7f);
 		}
 	}

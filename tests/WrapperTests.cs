@@ -227,5 +227,20 @@ namespace CCCWrap.Tests
             Assert.ThrowsAny<Exception>(() => new DateTimeEx(new byte[] { 0x25, 0x02, 0x29, 0x23, 0x59, 0x58 }, 0));
             Assert.ThrowsAny<Exception>(() => new DateTimeEx(new byte[] { 0x24, 0x0A, 0x01, 0x00, 0x00, 0x00 }, 0));
         }
+
+        [Fact]
+        public void SetNibbleNumberWritesEveryDigitSoBcdReadsItBack()
+        {
+            var packet = new Packet();
+            packet.SetNibbleNumber(2, 4, 0x1234);
+            Assert.Equal(1234, packet.BCD(1, 4));
+        }
+
+        [Fact]
+        public void PowerBalanceTakesBit7AsTheSide()
+        {
+            Assert.Equal("left", new PowerBalance(0x32).Side);
+            Assert.Equal("right", new PowerBalance(0xB2).Side);
+        }
     }
 }
