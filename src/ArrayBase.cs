@@ -14,22 +14,22 @@ namespace CCCWrap
             return (i % 2 == 0) ? Data[i / 2] >> 4 : Data[i / 2] & 0x0F;
         }
 
-        public int NibbleByte(int i)
+        public int GetByte(int i)
         {
             return Data[i];
         }
 
-        public int NibbleShort(int i)
+        public int GetShort(int i)
         {
             return (Data[i] << 8) | Data[i + 1];
         }
 
-        public long NibbleLong(int i)
+        public long GetLong(int i)
         {
-            return (uint)NibbleSigned(i);
+            return (uint)GetSignedLong(i);
         }
 
-        public int NibbleSigned(int i)
+        public int GetSignedLong(int i)
         {
             return (Data[i] << 24) | (Data[i + 1] << 16) | (Data[i + 2] << 8) | Data[i + 3];
         }

@@ -331,14 +331,14 @@ namespace CCCWrap
 
             // Distance is held in units of 1/100000, shown to 2 decimals; for example 1234567
             // gives "12.35".
-            Distance = (p.NibbleLong(0) / 100000.0).ToString("F2");
-            Speed = p.NibbleShort(4) / 10.0;
-            HRM = p.NibbleByte(6);
-            POW = p.NibbleShort(7);
-            CAD = p.NibbleByte(9);
+            Distance = (p.GetLong(0) / 100000.0).ToString("F2");
+            Speed = p.GetShort(4) / 10.0;
+            HRM = p.GetByte(6);
+            POW = p.GetShort(7);
+            CAD = p.GetByte(9);
             // Altitude is signed in hundredths; for example -1250 gives -12.5.
-            AltitudeData = p.NibbleSigned(10) / 100.0;
-            SampleRate = p.NibbleByte(14);
+            AltitudeData = p.GetSignedLong(10) / 100.0;
+            SampleRate = p.GetByte(14);
 
             var direction = new GPSDirection(
                 p.Data[19],
@@ -376,7 +376,7 @@ namespace CCCWrap
             {
                 ValidMetaData = false;
             }
-            PointNo = p.NibbleShort(32);
+            PointNo = p.GetShort(32);
         }
     }
 

@@ -46,24 +46,23 @@ namespace CCCWrap {
         }
 
         /// <summary>
-        /// Offsets here are nibble positions and differ from the byte offsets Encode writes, so the
-        /// two methods must be changed together.
+        /// Offsets here are byte offsets of the settings reply and differ from those Encode writes, so
+        /// the two methods must be changed together.
         /// </summary>
         public override void Decode(Packet p) {
-            // Twelve digits in YYMMDDhhmmss order; Alarm reads its four digits from inside the
-            // same range, starting at the hour.
+            // Twelve digits in YYMMDDhhmmss order; Alarm's four hhmm digits follow them.
             DateTime = p.NibbleString(0, 12);
             Alarm = p.NibbleString(6, 4);
-            WheelA = p.NibbleShort(8);
-            WheelB = p.NibbleShort(10);
-            SampleTime = p.NibbleByte(12);
-            Odometer = p.NibbleLong(13);
-            HomeAltitude = p.NibbleSigned(17);
-            TotalTimeHour = p.NibbleShort(21);
-            TotalTimeMin = p.NibbleByte(23);
+            WheelA = p.GetShort(8);
+            WheelB = p.GetShort(10);
+            SampleTime = p.GetByte(12);
+            Odometer = p.GetLong(13);
+            HomeAltitude = p.GetSignedLong(17);
+            TotalTimeHour = p.GetShort(21);
+            TotalTimeMin = p.GetByte(23);
             // Eight one-bit options packed into one byte; Encode rebuilds it with the same bit
             // order.
-            int ch = p.NibbleByte(24);
+            int ch = p.GetByte(24);
             Unit = Bit(ch, 0x01);
             WheelSelect = Bit(ch, 0x02);
             Temperature = Bit(ch, 0x04);
@@ -72,8 +71,8 @@ namespace CCCWrap {
             OperationMode = Bit(ch, 0x20);
             SoundButton = Bit(ch, 0x40);
             SoundZone = Bit(ch, 0x80);
-            DateFormat = p.NibbleByte(25);
-            ModelType = p.NibbleByte(26);
+            DateFormat = p.GetByte(25);
+            ModelType = p.GetByte(26);
         }
         /// <summary>
         /// Packs two decimal digits at position x into one BCD byte, e.g. "59" gives 0x59. Throws

@@ -13,8 +13,8 @@ namespace CCCWrap
         public override void Decode(Packet p)
         {
             base.Decode(p);
-            RunCount = p.NibbleShort(27);
-            TrackCount = p.NibbleShort(29);
+            RunCount = p.GetShort(27);
+            TrackCount = p.GetShort(29);
         }
 
         /// <summary>
