@@ -24,8 +24,8 @@ namespace CCCWrap
         public Handle()
         {
             var Devname = new StringBuilder();
-            var stat = new USBXpress.Devices();
-            for (uint i = 0; i < stat.count; i++)
+            var devices = new USBXpress.Devices();
+            for (uint i = 0; i < devices.count; i++)
             {
                 USBXpress.SLUSBXpressDLL.SI_GetProductString(i, Devname, 0x00);
                 if (Devname.ToString().Equals("8887"))
@@ -89,7 +89,7 @@ namespace CCCWrap
 
                 CheckRXQueue();
 
-                status = USBXpress.SLUSBXpressDLL.SI_Read(HandleID, receiveData.Data, 36u, ref BytesReceived, overlapped);
+                status = USBXpress.SLUSBXpressDLL.SI_Read(HandleID, receiveData.Data, Packet.Size, ref BytesReceived, overlapped);
                 var result = ReturnCode.ValueOf(status);
                 Trace.WriteLine("Read: "+ result + " Size:"+ BytesReceived);
                 Trace.WriteLine(receiveData);
@@ -166,7 +166,7 @@ namespace CCCWrap
         /// </summary>
         public void Handshake()
         {
-            var data = new byte[36];
+            var data = new byte[Packet.Size];
 
             data[0] = 0xEE;
             data[1] = 0xEE;
@@ -186,14 +186,13 @@ namespace CCCWrap
 
         public SettingGL ReadSetting()
         {
-            var data = new byte[36];
+            var data = new byte[Packet.Size];
             var response = new Packet();
             data[34] = 0xEE;
             data[35] = 0xEE;
             Write(data);
             Read(response);
 
-            var r = response;
             // A valid settings reply must echo 0xEE 0xEE in bytes 34 and 35.
             if (response.Data[34] != 0xEE || response.Data[35] != 0xEE)
                 throw new InvalidDataException("Illigal Footer");
@@ -202,14 +201,14 @@ namespace CCCWrap
             // handshake.
             Model = CCModel.GetInstance(response.Data[26]);
             var setting = Model.Setting();
-            setting.Decode(r);
+            setting.Decode(response);
             return setting;
         }
 
 
         public Data ReadAllData()
         {
-            var data = new byte[36];
+            var data = new byte[Packet.Size];
             var receive = new Packet();
 
             var time = DateTime.Now.Ticks;
