@@ -66,15 +66,14 @@ namespace CCCWrap
 
 		public override int GetHashCode()
 		{
-			byte[] ret = new byte[4];
-			byte[] b = ret;
+			byte[] b = new byte[4];
 			
 			for (int i = 0; i < Packet.Size; i++)
 			{
 				b[i % 4] ^= Data[i];
 			}
 			
-			return (int)(b[0]<<24 + b[1]<<16 + b[2]<<8 + b[3]);
+			return b[0]<<24 + b[1]<<16 + b[2]<<8 + b[3];
 		}
 
 		public void Clear()
