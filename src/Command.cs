@@ -41,16 +41,16 @@ namespace CCCWrap
                 Session = d.SelectSingleNode("/x:command/x:session", n).InnerText;
 
                 switch (ns) {
-                    case "http://www.renroto.com/schema/wrapper/command/getstate/1":
+                    case xmlns.command.GET_STATE:
                         Type = new GetState();
                         break;
-                    case "http://www.renroto.com/schema/wrapper/command/getdata/1":
+                    case xmlns.command.GET_DATA:
                         Type = new GetData();
                         break;
-                    case "http://www.renroto.com/schema/wrapper/command/erasedata/1":
+                    case xmlns.command.ERASE_DATA:
                         Type = new EraseData();
                         break;
-                    case "http://www.renroto.com/schema/wrapper/command/setconfig/1":
+                    case xmlns.command.SET_CONFIG:
                         Type = new SetConfig();
                         break;
                     default :
